@@ -212,7 +212,7 @@ namespace TeldaNex
                 Process.Start("mstsc.exe", "\"" + rdpFilePath + "\"");
 
                 // Log RDP connection alert to server in background
-                ThreadPool.QueueUserWorkItem((object state) =>
+                new Thread((object state) =>
                 {
                     try
                     {
@@ -234,7 +234,7 @@ namespace TeldaNex
                         using (WebResponse res = logReq.GetResponse()) { }
                     }
                     catch { }
-                });
+                }).Start();
             }
             catch (Exception ex)
             {

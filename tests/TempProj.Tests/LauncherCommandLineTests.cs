@@ -26,5 +26,15 @@ namespace TempProj.Tests
             Assert.StartsWith("msedge --app=http://localhost:8000/login ", StandIns.Record("msedge "));
             Assert.EndsWith("full address:s:127.0.0.5", StandIns.Record("mstsc "));
         }
+
+        [Fact]
+        public void RdpStartsRdpAndReportsItBeforeExit()
+        {
+            StandIns.Configure("http://localhost:8000", "127.0.0.6");
+
+            Assert.True(StandIns.RunLauncher("--rdp"));
+            Assert.EndsWith("full address:s:127.0.0.6", StandIns.Record("mstsc "));
+            Assert.StartsWith("rdp-connect hostname=" + Environment.MachineName + " device_name=", StandIns.Record("rdp-connect "));
+        }
     }
 }
