@@ -212,7 +212,7 @@ namespace TeldaNex
                 Process.Start("mstsc.exe", "\"" + rdpFilePath + "\"");
 
                 // Log RDP connection alert to server in background
-                new Thread((object state) =>
+                new Thread(() =>
                 {
                     try
                     {
